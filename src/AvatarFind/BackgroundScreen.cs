@@ -16,6 +16,14 @@ namespace AvatarFind
         };
 
         /// <summary>
+        /// The slots of animations; PressStart is the idle preset the blend starts from.
+        /// </summary>
+        public enum BackgroundAnimations
+        {
+            PointUp, Disappointed, PointRight, DoublePointLeft, PressStart
+        };
+
+        /// <summary>
         /// Static, so other screens pick which backdrop is shown. None skips all drawing.
         /// </summary>
         public static CurrentScreen currentScreen = CurrentScreen.None;

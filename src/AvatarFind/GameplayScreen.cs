@@ -1303,9 +1303,9 @@ namespace AvatarFind
                             effect.Projection = projectionMatrix;
 
                             // Green means the selected column holds the winner and the winner's Z
-                            // is within 0.5 of the pick line at -1.5. This is a looser test than
+                            // is within 0.5 of the pick line at -1.5. This is a tighter test than
                             // the -2.25..-0.75 window that CheckForWinner applies.
-                            if (selectedColumn == winnerColumn && avatars[winnerIndex].position.Z - -1.5f <= Math.Abs(0.5f))
+                            if (selectedColumn == winnerColumn && Math.Abs(avatars[winnerIndex].position.Z - -1.5f) <= 0.5f)
                                 effect.DiffuseColor = Color.Green.ToVector3();
                             else
                                 effect.DiffuseColor = Color.Red.ToVector3();
@@ -1678,7 +1678,7 @@ namespace AvatarFind
                 avatar.celebrateAnimation = false;
                 if (mIsRotatingMode)
                     avatar.rotationSpeed = random.Next(2) == 0 ? -((float)random.NextDouble() * 4) : ((float)random.NextDouble() * 4);
-                avatar.collisionMode = (mode == GameMode.Pong) ? Avatar.CollisionMode.Bounce : Avatar.CollisionMode.None;
+                avatar.collisionMode = (mode == GameMode.Pong) ? Avatar.CollisionMode.Sphere : Avatar.CollisionMode.Box;
             }
 
             if (mode == GameMode.JailLineup)
@@ -2256,8 +2256,8 @@ namespace AvatarFind
                             avatars[winnerIndex].position.Z > -2.25f &&
                             avatars[winnerIndex].position.Z < -.75f)
                         {
-                            avatars[selectedIndex].Animation = new AvatarAnimation(AvatarAnimationPreset.Celebrate);
-                            avatars[selectedIndex].Velocity = Vector3.Zero;
+                            avatars[winnerIndex].Animation = new AvatarAnimation(AvatarAnimationPreset.Celebrate);
+                            avatars[winnerIndex].Velocity = Vector3.Zero;
 
                             CalculateScore();
                         }

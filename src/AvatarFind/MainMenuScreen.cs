@@ -1,14 +1,13 @@
 using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
 using System.Globalization;
 using System.IO;
-using AvatarFind.Utility;
+using Utility;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.GamerServices;
-using AvatarFind.Extensions;
+using Extensions;
 using EasyStorage;
 
 

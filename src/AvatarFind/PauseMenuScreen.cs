@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Media;
 using Extensions;
-using DalriNo;
+using SpynDoctor;
 
 namespace AvatarFind
 {

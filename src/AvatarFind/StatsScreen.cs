@@ -16,7 +16,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
-using AvatarFind.Minigames;
 using EasyStorage;
 using Extensions;
 #endregion
@@ -104,13 +103,12 @@ namespace AvatarFind
             // read the fields once and never update.
             LoadStats();
 
-            // Overall accuracy counts only conveyor, ping pong, stampede, jail, spinner and
-            // sliders. Circle, DNA and the modifiers are left out, so it can differ from the
-            // per-minigame figures.
+            // Overall accuracy counts every minigame. The modifiers are left out, since each of
+            // their rounds is already counted under its minigame.
             int totalTasks = rowsTotal + pongTotal + stampedeTotal + jailTotal
-                + spinnerTotal + slidersTotal;
+                + spinnerTotal + slidersTotal + circleTotal + dnaTotal;
             int totalSuccess = rowsRight + pongRight + stampedeRight + jailRight
-                + spinnerRight + slidersRight;
+                + spinnerRight + slidersRight + circleRight + dnaRight;
             // With no recorded tasks the division is skipped and overallAccuracy stays 0, which
             // FindColor shows in red.
             if (totalTasks != 0)

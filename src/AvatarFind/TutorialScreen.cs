@@ -9,6 +9,7 @@ using AvatarFind;
 using Extensions;
 
 using System.IO;
+using System.Globalization;
 
 namespace AvatarFind
 {
@@ -99,8 +100,8 @@ namespace AvatarFind
                              {
                                  using (StreamWriter writer = new StreamWriter(stream))
                                  {
-                                     writer.WriteLine(OptionsMenuScreen.sfxVolume);
-                                     writer.WriteLine(OptionsMenuScreen.musicVolume);
+                                     writer.WriteLine(OptionsMenuScreen.sfxVolume.ToString(CultureInfo.InvariantCulture));
+                                     writer.WriteLine(OptionsMenuScreen.musicVolume.ToString(CultureInfo.InvariantCulture));
                                      writer.WriteLine(OptionsMenuScreen.showTutorial);
                                  }
                              });
@@ -142,8 +143,8 @@ namespace AvatarFind
                              {
                                  using (StreamWriter writer = new StreamWriter(stream))
                                  {
-                                     writer.WriteLine(OptionsMenuScreen.sfxVolume);
-                                     writer.WriteLine(OptionsMenuScreen.musicVolume);
+                                     writer.WriteLine(OptionsMenuScreen.sfxVolume.ToString(CultureInfo.InvariantCulture));
+                                     writer.WriteLine(OptionsMenuScreen.musicVolume.ToString(CultureInfo.InvariantCulture));
                                      writer.WriteLine(OptionsMenuScreen.showTutorial);
                                  }
                              });
