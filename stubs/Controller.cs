@@ -3,6 +3,7 @@
 // Escape: B, X: X, Y: Y, Q and E: left and right trigger, Tab: Back, P: Start,
 // R: right stick click).
 using System;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
@@ -15,8 +16,8 @@ namespace Stubs
         /// </summary>
         public static Func<KeyboardState> ReadKeyboard = Keyboard.GetState;
 
-        static readonly Keys[] keys = { Keys.Up, Keys.Down, Keys.Left, Keys.Right, Keys.Enter, Keys.Escape, Keys.X, Keys.Y, Keys.Tab, Keys.P, Keys.R };
-        static readonly Buttons[] buttons = { Buttons.DPadUp, Buttons.DPadDown, Buttons.DPadLeft, Buttons.DPadRight, Buttons.A, Buttons.B, Buttons.X, Buttons.Y, Buttons.Back, Buttons.Start, Buttons.RightStick };
+        static readonly Keys[] keys = { Keys.Up, Keys.Down, Keys.Left, Keys.Right, Keys.Enter, Keys.Escape, Keys.X, Keys.Y, Keys.Q, Keys.E, Keys.Tab, Keys.P, Keys.R };
+        static readonly Buttons[] buttons = { Buttons.DPadUp, Buttons.DPadDown, Buttons.DPadLeft, Buttons.DPadRight, Buttons.A, Buttons.B, Buttons.X, Buttons.Y, Buttons.LeftTrigger, Buttons.RightTrigger, Buttons.Back, Buttons.Start, Buttons.RightStick };
 
         public static GamePadState GetState(PlayerIndex playerIndex)
         {
@@ -25,18 +26,13 @@ namespace Stubs
                 return state;
 
             KeyboardState keyboard = ReadKeyboard();
-            Buttons pressed = 0;
+            List<Buttons> pressed = new List<Buttons>();
             for (int i = 0; i < keys.Length; i++)
             {
                 if (keyboard.IsKeyDown(keys[i]))
-                    pressed |= buttons[i];
+                    pressed.Add(buttons[i]);
             }
-            return new GamePadState(new GamePadThumbSticks(), new GamePadTriggers(keyboard.IsKeyDown(Keys.Q) ? 1f : 0f, keyboard.IsKeyDown(Keys.E) ? 1f : 0f),
-                new GamePadButtons(pressed), new GamePadDPad(
-                    keyboard.IsKeyDown(Keys.Up) ? ButtonState.Pressed : ButtonState.Released,
-                    keyboard.IsKeyDown(Keys.Down) ? ButtonState.Pressed : ButtonState.Released,
-                    keyboard.IsKeyDown(Keys.Left) ? ButtonState.Pressed : ButtonState.Released,
-                    keyboard.IsKeyDown(Keys.Right) ? ButtonState.Pressed : ButtonState.Released));
+            return new GamePadState(Vector2.Zero, Vector2.Zero, keyboard.IsKeyDown(Keys.Q) ? 1f : 0f, keyboard.IsKeyDown(Keys.E) ? 1f : 0f, pressed.ToArray());
         }
     }
 }

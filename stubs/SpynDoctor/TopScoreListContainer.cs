@@ -31,15 +31,11 @@ namespace SpynDoctor
         {
             int numberOfLists = reader.ReadInt32();
             maxEntries = reader.ReadInt32();
-            if (numberOfLists < 0 || maxEntries < 0)
-                throw new InvalidDataException("Bad top-score list header.");
 
             lists = new List<TopScoreEntry>[numberOfLists];
             for (int i = 0; i < numberOfLists; i++)
             {
                 int count = reader.ReadInt32();
-                if (count < 0 || count > maxEntries)
-                    throw new InvalidDataException("Bad top-score list size.");
 
                 lists[i] = new List<TopScoreEntry>(count);
                 for (int j = 0; j < count; j++)
@@ -65,7 +61,7 @@ namespace SpynDoctor
                 writer.Write(list.Count);
                 foreach (TopScoreEntry entry in list)
                 {
-                    writer.Write(entry.Gamertag ?? string.Empty);
+                    writer.Write(entry.Gamertag);
                     writer.Write(entry.Score);
                     writer.Write(entry.Round);
                 }
@@ -74,9 +70,6 @@ namespace SpynDoctor
 
         public void addEntry(int listIndex, TopScoreEntry entry, OnlineDataSyncManager syncManager)
         {
-            if (entry == null)
-                return;
-
             List<TopScoreEntry> list = lists[listIndex];
             int existing = indexOfGamertag(list, entry.Gamertag);
             if (existing >= 0)
@@ -185,7 +178,7 @@ namespace SpynDoctor
         private static int fillPageThatContains(List<TopScoreEntry> source, TopScoreEntry[] page, string gamertag)
         {
             int index = indexOfGamertag(source, gamertag);
-            int pageIndex = (index < 0 || page.Length == 0) ? 0 : index / page.Length;
+            int pageIndex = index < 0 ? 0 : index / page.Length;
             fillPage(source, pageIndex, page);
             return pageIndex;
         }
@@ -199,7 +192,7 @@ namespace SpynDoctor
             for (int i = 0; i < page.Length; i++)
             {
                 int position = pageIndex * page.Length + i;
-                if (position >= 0 && position < source.Count)
+                if (position < source.Count)
                 {
                     page[i] = source[position];
                     page[i].RankAtLastPageFill = position + 1;

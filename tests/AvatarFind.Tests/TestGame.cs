@@ -21,7 +21,7 @@ namespace AvatarFind.Tests
     /// time with a fixed 1/60 s step, with the keys of each frame handed to the controller
     /// stand-in. Everything runs on one thread, which owns the GL context.
     /// </summary>
-    public sealed class TestGame : IDisposable
+    internal sealed class TestGame : IDisposable
     {
         static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
 
@@ -139,6 +139,65 @@ namespace AvatarFind.Tests
         {
             Step(1, key);
             Step(1);
+        }
+
+        /// <summary>
+        /// From the press-start screen to the main menu as a player does it: past the premade-
+        /// avatar message, then A, then either signing in and choosing storage, or going on
+        /// without a profile.
+        /// </summary>
+        public MainMenuScreen ToMainMenu(bool signIn = true)
+        {
+            Step(5);
+            Press(Keys.Enter);
+            Step(15);
+            Press(Keys.Enter);
+            Step(2);
+            Press(Keys.Enter);
+            Step(15);
+            Press(signIn ? Keys.Enter : Keys.Escape);
+            Step(15);
+            if (signIn)
+            {
+                Press(Keys.Enter);
+                Step(30);
+            }
+            return Find<MainMenuScreen>();
+        }
+
+        /// <summary>
+        /// Play from the main menu: up, then A, until the round has loaded.
+        /// </summary>
+        public GameplayScreen Play()
+        {
+            OptionsMenuScreen.showTutorial = false;
+            Step(1, Keys.Up);
+            Step(1, Keys.Up, Keys.Enter);
+            for (int i = 0; i < 120 && Find<GameplayScreen>() == null; i++)
+                Step();
+            return Find<GameplayScreen>();
+        }
+
+        /// <summary>
+        /// Sets the next round up in the given mode, as the game does with the mode it draws, and
+        /// waits until the round is open for input.
+        /// </summary>
+        public GameplayScreen Round(GameplayScreen gameplay, GameMode mode)
+        {
+            GameplayScreen.mode = mode;
+            Call(gameplay, "SetupGametype", mode);
+            for (int i = 0; i < 200 && (bool)Get(gameplay, "showRoundPopup"); i++)
+                Step();
+            Step();
+            return gameplay;
+        }
+
+        /// <summary>
+        /// The message box on the stack that the key names.
+        /// </summary>
+        public MessageBoxScreen Box(string from)
+        {
+            return Screens.GetScreens().OfType<MessageBoxScreen>().LastOrDefault(box => !box.IsExiting && (string)Get(box, "screenThatWereFrom") == from);
         }
 
         public T Top<T>() where T : GameScreen
