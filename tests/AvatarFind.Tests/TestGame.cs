@@ -210,14 +210,24 @@ namespace AvatarFind.Tests
             return Screens.GetScreens().OfType<T>().LastOrDefault(s => !s.IsExiting);
         }
 
+        static FieldInfo Field(object target, string field)
+        {
+            for (Type type = target.GetType(); ; type = type.BaseType)
+            {
+                FieldInfo info = type.GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static);
+                if (info != null)
+                    return info;
+            }
+        }
+
         public static object Get(object target, string field)
         {
-            return target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).GetValue(target);
+            return Field(target, field).GetValue(target);
         }
 
         public static void Set(object target, string field, object value)
         {
-            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static).SetValue(target, value);
+            Field(target, field).SetValue(target, value);
         }
 
         public static object Call(object target, string method, params object[] args)
