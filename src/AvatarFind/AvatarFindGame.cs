@@ -38,11 +38,6 @@ namespace AvatarFind
             screenManager.AddScreen(new PressStartScreen(), null);
         }
 
-        internal ScreenManager ScreenManager
-        {
-            get { return screenManager; }
-        }
-
         protected override void Initialize()
         {
             Engine.GraphicsDevice = GraphicsDevice;

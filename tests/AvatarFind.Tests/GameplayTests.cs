@@ -104,6 +104,7 @@ namespace AvatarFind.Tests
                     game.Seconds(1.6);
                     Assert.Equal(400 + (int)Math.Ceiling(bonusClock) * 20, (int)TestGame.Get(gameplay, "score"));
                     Assert.Equal((float)Math.Ceiling(timeAtPick) + 5f, TimeLeft(gameplay));
+                    Assert.Equal(2, ((IList)TestGame.Get(TestGame.Get(gameplay, "floatingScores"), "scores")).Count);
                     Assert.Equal(Vector3.Zero, Winner(gameplay).Velocity);
                     if (mode != GameMode.AroundTheWorld && mode != GameMode.DNA)
                         Assert.All(Avatars(gameplay).Where(a => !a.IsUser), a => Assert.NotEqual(Vector3.Zero, a.Velocity));

@@ -105,7 +105,7 @@ namespace AvatarFind.Tests
 
         public ScreenManager Screens
         {
-            get { return Game.ScreenManager; }
+            get { return Game.Components.OfType<ScreenManager>().Single(); }
         }
 
         /// <summary>
