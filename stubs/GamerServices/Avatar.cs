@@ -57,8 +57,7 @@ namespace Microsoft.Xna.Framework.GamerServices
         public static AvatarDescription CreateRandom()
         {
             byte[] data = new byte[DescriptionSize];
-            lock (random)
-                random.NextBytes(data);
+            random.NextBytes(data);
             return new AvatarDescription(data);
         }
 

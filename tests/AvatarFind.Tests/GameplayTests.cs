@@ -177,16 +177,25 @@ namespace AvatarFind.Tests
             });
         }
 
+        /// <summary>
+        /// Plays on from the round before the given one to the given one.
+        /// </summary>
+        static GameplayScreen StartRound(TestGame game, int round)
+        {
+            game.ToMainMenu();
+            GameplayScreen gameplay = game.Play();
+            TestGame.Set(gameplay, "currentRound", round - 1);
+            TestGame.Call(gameplay, "SetupGametype", GameMode.Pong);
+            game.Step();
+            return gameplay;
+        }
+
         [Fact]
         public void RoundFiveOpensTheDifficultyPopup()
         {
             TestGame.Run(game =>
             {
-                game.ToMainMenu();
-                GameplayScreen gameplay = game.Play();
-                TestGame.Set(gameplay, "currentRound", 4);
-                TestGame.Call(gameplay, "SetupGametype", GameMode.Pong);
-                game.Step();
+                GameplayScreen gameplay = StartRound(game, 5);
                 Assert.NotNull(game.Top<DifficultyPopupScreen>());
                 Assert.Equal(1, (int)TestGame.Get(gameplay, "mDifficultyMod"));
             });
@@ -197,11 +206,7 @@ namespace AvatarFind.Tests
         {
             TestGame.Run(game =>
             {
-                game.ToMainMenu();
-                GameplayScreen gameplay = game.Play();
-                TestGame.Set(gameplay, "currentRound", 24);
-                TestGame.Call(gameplay, "SetupGametype", GameMode.Pong);
-                game.Step();
+                StartRound(game, 25);
                 Assert.NotNull(game.Box("inGameBuy"));
                 // Past the difficulty popup of round 25; X opens the marketplace, which buys
                 // nothing, so the trial stays and the round gives way to the main menu.
