@@ -12,6 +12,7 @@ namespace Extensions
     public class TextGlyphs
     {
         static readonly string[] buttonNames = { "A", "B", "X", "Y", "LT", "RT", "LTHUMB", "DPAD" };
+        static readonly char[] runEnds = { '[', '\n' };
 
         private SpriteFont font;
         private readonly Dictionary<string, Texture2D> buttons = new Dictionary<string, Texture2D>();
@@ -53,7 +54,7 @@ namespace Extensions
                 }
                 else
                 {
-                    int end = Text.IndexOfAny(new[] { '[', '\n' }, start + 1);
+                    int end = Text.IndexOfAny(runEnds, start + 1);
                     string run = Text.Substring(start, (end < 0 ? Text.Length : end) - start);
                     spriteBatch.DrawString(font, run, position, Color);
                     position.X += font.MeasureString(run).X;
