@@ -52,6 +52,9 @@ namespace AvatarFind.Tests
                         game.Step();
                     break;
                 case GameMode.Sliders:
+                    // Wait until the winner is well on screen and not about to wrap.
+                    for (int i = 0; i < 1200 && Math.Abs((winner.BoundingBox.Min.X + winner.BoundingBox.Max.X) / 2) > 2.5f; i++)
+                        game.Step();
                     PointCursorAt(game, gameplay, (winner.BoundingBox.Min + winner.BoundingBox.Max) / 2, right ? 0 : 250);
                     break;
                 case GameMode.Pong:
