@@ -52,10 +52,11 @@ namespace AvatarFind.Tests
                         game.Step();
                     break;
                 case GameMode.Sliders:
+                    Func<Vector3> centre = () => (winner.BoundingBox.Min + winner.BoundingBox.Max) / 2;
                     // Wait until the winner is well on screen and not about to wrap.
-                    for (int i = 0; i < 1200 && Math.Abs((winner.BoundingBox.Min.X + winner.BoundingBox.Max.X) / 2) > 2.5f; i++)
+                    for (int i = 0; i < 1200 && Math.Abs(centre().X) > 2.5f; i++)
                         game.Step();
-                    PointCursorAt(game, gameplay, (winner.BoundingBox.Min + winner.BoundingBox.Max) / 2, right ? 0 : 250);
+                    PointCursorAt(game, gameplay, centre(), right ? 0 : 250);
                     break;
                 case GameMode.Pong:
                     PointCursorAt(game, gameplay, winner.BoundingSphere.Center, right ? 0 : 300);
