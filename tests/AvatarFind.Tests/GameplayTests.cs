@@ -94,8 +94,12 @@ namespace AvatarFind.Tests
                 game.ToMainMenu();
                 GameplayScreen gameplay = game.Round(game.Play(), mode);
                 // The pick must act on the winner, not on whoever stands first in the list.
+                // A redraw stays off round 5, whose difficulty popup would take the pick.
                 while ((int)TestGame.Get(gameplay, "winnerIndex") == 0)
+                {
+                    TestGame.Set(gameplay, "currentRound", 1);
                     game.Round(gameplay, mode);
+                }
 
                 Pick(game, gameplay, mode, right);
                 float timeBefore = TimeLeft(gameplay);
