@@ -184,7 +184,6 @@ namespace AvatarFind
             if (avatar != null)
             {
                 avatar.Update(gameTime.ElapsedGameTime);
-                blendedAnimation.Update(gameTime.ElapsedGameTime, false);
             }
 
             // Passing false for coveredByOtherScreen keeps the backdrop from transitioning off

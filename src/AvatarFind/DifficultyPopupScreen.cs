@@ -180,7 +180,7 @@ namespace AvatarFind
 
                 // Draw background square and font strings
                 spriteBatch.Draw(gradientTexture, backgroundRectangle, color);
-                spriteBatch.DrawString(font, message, textPosition, Color.Black * color.A);
+                spriteBatch.DrawString(font, message, textPosition, Color.Black * TransitionAlpha);
 
             spriteBatch.End();
         }

@@ -110,7 +110,7 @@ namespace AvatarFind
 
 		// Profiles that cannot share scores get a one-time explanation a quarter second after
 		// load, with wording that depends on trial mode.
-		if (LogicalGamer.GetPlayerIndex(LogicalGamerIndex.One).OnlineEnabledAndNotGuest() == false)
+		if (!hasShowedPriviledgesWarning && LogicalGamer.GetPlayerIndex(LogicalGamerIndex.One).OnlineEnabledAndNotGuest() == false)
 		{
 			timers.Create(0.25f, false, (Timer timer) => {
 				string message = "";

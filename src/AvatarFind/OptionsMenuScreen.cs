@@ -78,6 +78,7 @@ namespace AvatarFind
                                 OptionsMenuScreen.musicVolume = float.Parse(reader.ReadLine(), CultureInfo.InvariantCulture);
                                 OptionsMenuScreen.showTutorial = bool.Parse(reader.ReadLine());
                             }
+                            SetMenuEntryText();
                         });
                 }
             }

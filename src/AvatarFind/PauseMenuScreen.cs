@@ -18,7 +18,7 @@ namespace AvatarFind
 
         /// <summary>
         /// Static, so MenuScreen reads it to push every menu's entries down to Y 300. It is set in
-        /// the constructor and cleared in OnCancel.
+        /// the constructor and cleared in OnCancel and when a quit is confirmed.
         /// </summary>
         public static bool IsPaused;
 
@@ -96,6 +96,7 @@ namespace AvatarFind
                 }
             }
 
+            IsPaused = false;
             LoadingScreen.Load(ScreenManager, false, null, new GameScreen[]
                 {
                     new BackgroundScreen(),

@@ -42,8 +42,8 @@ namespace AvatarFind
         /// </summary>
         public PressStartScreen()
         {
-            // The static event holds this screen. The handler can still run after the screen
-            // exits, because nothing in this class removes it.
+            // The static event holds this screen until UnloadContent removes the handler when the
+            // screen goes.
             SignedInGamer.SignedIn += SignedInGamer_SignedIn;
         }
 
@@ -70,6 +70,12 @@ namespace AvatarFind
             // Kept 50 px above the title-safe bottom so it stays visible on any TV.
             textGlyphX.Position = new Vector2(700, ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Bottom - 50);
             textGlyphX.ButtonScale = .75f;
+        }
+
+        public override void UnloadContent()
+        {
+            SignedInGamer.SignedIn -= SignedInGamer_SignedIn;
+            content.Unload();
         }
 
         #endregion
@@ -179,8 +185,8 @@ namespace AvatarFind
                 {
                     if (Engine.SaveDevice != null && Engine.mScores != null)
                     {
-                        Engine.highscoresEnabled = true;
                         Engine.mSyncManager.start(gamer, Engine.mScores);
+                        Engine.highscoresEnabled = true;
                     }
                 }
                 catch { }

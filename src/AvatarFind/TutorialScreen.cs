@@ -189,7 +189,7 @@ namespace AvatarFind
 
             spriteBatch.Draw(gradientTexture, backgroundRect, blackOutAmount);
 
-            spriteBatch.DrawString(font, message, messagePos, Color.Black * blackOutAmount.A);
+            spriteBatch.DrawString(font, message, messagePos, Color.Black * TransitionAlpha);
 
             spriteBatch.End();
         }

@@ -34,7 +34,7 @@ namespace Extensions
 
         public FrameRateCounter(Game game) : base(game)
         {
-            content = game.Content;
+            content = new ContentManager(game.Services, game.Content.RootDirectory);
         }
 
         protected override void LoadContent()

@@ -32,9 +32,9 @@ namespace Extensions
         /// </summary>
         public static bool GetActivatedControllers(LogicalGamerIndex index)
         {
-            // Casts the index directly, so LogicalGamerIndex values must fall in 0–3. This array
-            // is indexed by physical controller, not by logical gamer.
-            return isControllerActive[(int)index];
+            // The array is indexed by physical controller, so the logical gamer is mapped to its
+            // controller first.
+            return isControllerActive[(int)playerIndices[(int)index]];
         }
 
         /// <summary>

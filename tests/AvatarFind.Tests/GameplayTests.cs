@@ -271,6 +271,9 @@ namespace AvatarFind.Tests
                 game.Press(Keys.Enter);
                 game.Seconds(1);
                 Assert.Same(gameplay, game.Top<GameScreen>());
+                // A sign-in during the round leaves the round's avatars out of menu mode.
+                Guide.ShowSignIn(1, true);
+                Assert.False(Avatar.isMenu);
 
                 game.Press(Keys.P);
                 game.Step(40);
@@ -283,6 +286,15 @@ namespace AvatarFind.Tests
                 Assert.NotNull(game.Find<MainMenuScreen>());
                 Assert.Equal(880, Engine.mScores.currentScoreForGamertag(0, PlayerIndex.One.Gamertag()));
                 Assert.True(Engine.SaveDevice.FileExists(Engine.containerName, Engine.storage_highscores));
+
+                // Menus lay out at their own height again: Options, through Extras.
+                game.Step(1, Keys.Left);
+                game.Step(1, Keys.Left, Keys.Enter);
+                game.Step(30);
+                game.Step(1, Keys.Right);
+                game.Step(1, Keys.Right, Keys.Enter);
+                game.Step(30);
+                Assert.Equal(175f, ((List<MenuEntry>)TestGame.Get(game.Top<OptionsMenuScreen>(), "menuEntries"))[0].Position.Y);
             });
         }
     }

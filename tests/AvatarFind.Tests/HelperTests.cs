@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Extensions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -22,6 +23,35 @@ namespace AvatarFind.Tests
             Assert.Equal(1, once);
             Assert.Equal(4, repeated);
             Assert.Equal(1, ((Utility.Pool<Utility.Timer>)TestGame.Get(timers, "timers")).ValidCount);
+        }
+
+        [Fact]
+        public void AControllerCountsAsActiveForTheLogicalGamerMappedToIt()
+        {
+            LogicalGamer.SetPlayerIndex(LogicalGamerIndex.One, PlayerIndex.Two);
+            LogicalGamer.ActivateController(PlayerIndex.Two, true);
+            try
+            {
+                Assert.True(LogicalGamer.GetActivatedControllers(LogicalGamerIndex.One));
+            }
+            finally
+            {
+                LogicalGamer.ActivateController(PlayerIndex.Two, false);
+                LogicalGamer.SetPlayerIndex(LogicalGamerIndex.One, PlayerIndex.One);
+            }
+        }
+
+        [Fact]
+        public void TheFrameRateOverlayLeavesTheGamesContentLoadedWhenItGoes()
+        {
+            TestGame.Run(game =>
+            {
+                Texture2D background = game.Game.Content.Load<Texture2D>("Backgrounds/pauseScreen");
+                FrameRateCounter counter = game.Game.Components.OfType<FrameRateCounter>().Single();
+                game.Game.Components.Remove(counter);
+                counter.Dispose();
+                Assert.False(background.IsDisposed);
+            });
         }
 
         static int Pixels(RenderTarget2D target, Func<Color, bool> match)

@@ -140,13 +140,12 @@ namespace AvatarFind.Tests
                 // The idle animation plays out first.
                 while (BackgroundScreen.blendedAnimation.TargetAnimation != null)
                     game.Step();
-                TimeSpan last = TimeSpan.Zero;
-                for (int i = 0; i < 15; i++)
+                for (int i = 1; i <= 15; i++)
                 {
                     game.Step(1, Keys.Up);
                     Assert.Same(pointUp, BackgroundScreen.blendedAnimation.TargetAnimation);
-                    Assert.True(pointUp.CurrentPosition > last);
-                    last = pointUp.CurrentPosition;
+                    // One frame of the reaction a frame.
+                    Assert.Equal(TimeSpan.FromTicks(TestGame.Frame.Ticks * i), pointUp.CurrentPosition);
                 }
                 while (BackgroundScreen.blendedAnimation.TargetAnimation == pointUp)
                     game.Step();
