@@ -288,12 +288,8 @@ namespace AvatarFind.Tests
                 Assert.True(Engine.SaveDevice.FileExists(Engine.containerName, Engine.storage_highscores));
 
                 // Menus lay out at their own height again: Options, through Extras.
-                game.Step(1, Keys.Left);
-                game.Step(1, Keys.Left, Keys.Enter);
-                game.Step(30);
-                game.Step(1, Keys.Right);
-                game.Step(1, Keys.Right, Keys.Enter);
-                game.Step(30);
+                ExtrasTests.Choose(game, Keys.Left);
+                ExtrasTests.Choose(game, Keys.Right);
                 Assert.Equal(175f, ((List<MenuEntry>)TestGame.Get(game.Top<OptionsMenuScreen>(), "menuEntries"))[0].Position.Y);
             });
         }
