@@ -28,7 +28,7 @@ namespace AvatarFind
         public int Index;
         public bool IsUser;
         public bool loopAnimation;
-        public static PlayerIndex? index;
+        public static PlayerIndex? menuPlayerIndex;
 
         public bool celebrateAnimation;
 
@@ -70,9 +70,9 @@ namespace AvatarFind
         {
             IsUser = isUser;
 
-            // The static index is recorded only for a user avatar created while the menu is shown.
+            // The static menuPlayerIndex is recorded only for a user avatar created while the menu is shown.
             if(isUser && isMenu)
-                index = playerIndex;
+                menuPlayerIndex = playerIndex;
 
             // Check if the avatar belongs to a local player.
             if (isUser)

@@ -67,17 +67,17 @@ namespace AvatarFind
 
             Rectangle titleSafeArea = ScreenManager.GraphicsDevice.Viewport.TitleSafeArea;
 
-            Vector2 playSize = ScreenManager.Font.MeasureString("Stats");
+            Vector2 statsSize = ScreenManager.Font.MeasureString("Stats");
             // Centred on the title-safe area using the scaled width. For example, a 40 px string
             // at 1.5 is 60 px wide, so it starts 30 px left of centre.
-            menuPositions[0] = new Vector2(titleSafeArea.Center.X - (playSize.X * scale / 2), titleSafeArea.Y + 50);
+            menuPositions[0] = new Vector2(titleSafeArea.Center.X - (statsSize.X * scale / 2), titleSafeArea.Y + 50);
 
             Vector2 hsSize = ScreenManager.Font.MeasureString("Highscores");
             menuPositions[1] = new Vector2(titleSafeArea.Right - hsSize.X - 200, titleSafeArea.Center.Y);
 
-            Vector2 exitSize = ScreenManager.Font.MeasureString("Back");
+            Vector2 backSize = ScreenManager.Font.MeasureString("Back");
             // Sits 85 px above the title-safe bottom: 35 px plus 50 px.
-            menuPositions[2] = new Vector2(titleSafeArea.Center.X - (exitSize.X * scale / 2), (titleSafeArea.Bottom - 35) - 50);
+            menuPositions[2] = new Vector2(titleSafeArea.Center.X - (backSize.X * scale / 2), (titleSafeArea.Bottom - 35) - 50);
 
             menuPositions[3] = new Vector2(titleSafeArea.Left + 200, titleSafeArea.Center.Y);
         }

@@ -494,9 +494,9 @@ namespace AvatarFind
                         isMusicPlaying = false;
                     }
                     
-                    SignedInGamer sgr = Gamer.SignedInGamers[LogicalGamer.GetPlayerIndex(LogicalGamerIndex.One)];
+                    SignedInGamer gamer = Gamer.SignedInGamers[LogicalGamer.GetPlayerIndex(LogicalGamerIndex.One)];
 
-                    if (Engine.SaveDevice != null && Engine.mScores != null && sgr != null && sgr.IsSignedInToLive && sgr.Privileges.AllowOnlineSessions)
+                    if (Engine.SaveDevice != null && Engine.mScores != null && gamer != null && gamer.IsSignedInToLive && gamer.Privileges.AllowOnlineSessions)
                     {
                         TopScoreEntry entry = new TopScoreEntry(LogicalGamer.GetPlayerIndex(LogicalGamerIndex.One).Gamertag(), score, currentRound);
                         Engine.mScores.addEntry(0, entry, Engine.mSyncManager);

@@ -35,7 +35,7 @@ namespace AvatarFind
 
         private TextGlyphs textGlyphX = new TextGlyphs(), textGlyphY = new TextGlyphs(),
                            textGlyphB = new TextGlyphs(), textGlyphLTRT = new TextGlyphs();
-        #region HighscoreScreen Contstructor and LoadContent method
+        #region HighscoreScreen Constructor and LoadContent method
 
         /// <summary>
         /// Constructor. Clears the current background screen.

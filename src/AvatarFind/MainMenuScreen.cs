@@ -163,8 +163,8 @@ namespace AvatarFind
 		PlayerIndex playerIndex;
 		// A is read from player one's controller only; the out playerIndex is overwritten by the X
 		// check below and used for the purchase prompts.
-		bool E_StartButton = input.IsNewButtonPress(Buttons.A, LogicalGamer.GetPlayerIndex(LogicalGamerIndex.One), out playerIndex);
-		if (E_StartButton)
+		bool aPressed = input.IsNewButtonPress(Buttons.A, LogicalGamer.GetPlayerIndex(LogicalGamerIndex.One), out playerIndex);
+		if (aPressed)
 		{
 			switch (currentSelection)
 			{

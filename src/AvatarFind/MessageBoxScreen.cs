@@ -75,7 +75,7 @@ namespace AvatarFind
         }
         #endregion
 
-        #region LoadConent
+        #region LoadContent
         /// <summary>
         /// Loads graphics content for this screen. This uses the shared ContentManager
         /// provided by the Game class, so the content will remain loaded forever.

@@ -124,20 +124,20 @@ namespace AvatarFind
             else if (sfxVolume >= .25f)
                 sfxInt = 1;
 
-            int muscInt = 4;
+            int musicInt = 4;
             if (musicVolume >= 1f)
-                muscInt = 4;
+                musicInt = 4;
             else if (musicVolume >= .75f)
-                muscInt = 3;
+                musicInt = 3;
             else if (musicVolume >= .5f)
-                muscInt = 2;
+                musicInt = 2;
             else if (musicVolume >= .25f)
-                muscInt = 1;
+                musicInt = 1;
 
             sfxEntry.Text = 
                 "SFX Volume: " + sfxInt + "/4";
             musicEntry.Text = 
-                "Music Volume: " + muscInt + "/4";
+                "Music Volume: " + musicInt + "/4";
 
         }
 

@@ -82,7 +82,7 @@ namespace AvatarFind
 
         #region Pressing Start & then moving to the menu
 
-        void PromptMe()
+        void PromptForSaveDevice()
         {
             //The language should never change from invariant.
             EasyStorageSettings.SetSupportedLanguages(Language.English);
@@ -214,7 +214,7 @@ namespace AvatarFind
             {
                 // X from the controller whose avatar is already shown only gets a reply. Any other
                 // controller signs in or loads its own avatar.
-                if (playerIndex == Avatar.index && Avatar.index != null)
+                if (playerIndex == Avatar.menuPlayerIndex && Avatar.menuPlayerIndex != null)
                 {
                     ScreenManager.AddScreen(new MessageBoxScreen("Yes it is.", true, "startAvatar"), playerIndex);
                 }
@@ -265,7 +265,7 @@ namespace AvatarFind
                     }
                     else
                     {
-                        if (playerIndex != Avatar.index || Avatar.index == null)
+                        if (playerIndex != Avatar.menuPlayerIndex || Avatar.menuPlayerIndex == null)
                         {
                             Avatar.isMenu = true;
                             BackgroundScreen.avatar = new Avatar(true, playerIndex);
@@ -289,7 +289,7 @@ namespace AvatarFind
                     }
                     else
                     {
-                        PromptMe();
+                        PromptForSaveDevice();
                     }
                 }
             }

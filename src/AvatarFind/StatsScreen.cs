@@ -114,9 +114,9 @@ namespace AvatarFind
             if (totalTasks != 0)
                 overallAccuracy = (float)Math.Floor(((float)totalSuccess / (float)totalTasks) * 100.0f);
 
-            // Rows sit at y = 100 + hPad * n. For example, row 6 (Speed and Spinner) lands at y =
-            // 400. Each value must use the same n as its label to line up with it.
-            int hPad = 50;
+            // Rows sit at y = 100 + rowSpacing * n. For example, row 6 (Speed and Spinner) lands at
+            // y = 400. Each value must use the same n as its label to line up with it.
+            int rowSpacing = 50;
             // The prompt to play appears only when no games are recorded. The labels and zero
             // values are still shown under it.
             if (gamesPlayed <= 0)
@@ -127,49 +127,49 @@ namespace AvatarFind
             TextList.Add(new TextHelper(font, "General",
                 new Vector2(150.0f, 100.0f), 1.0f, Color.White));
             TextList.Add(new TextHelper(font, "Highest Score:",
-                new Vector2(175.0f, 100.0f + hPad), 1.0f, Color.White));
+                new Vector2(175.0f, 100.0f + rowSpacing), 1.0f, Color.White));
             TextList.Add(new TextHelper(font, "Overall Accuracy:",
-                new Vector2(175.0f, 100.0f + hPad * 2), 1.0f, Color.White));
+                new Vector2(175.0f, 100.0f + rowSpacing * 2), 1.0f, Color.White));
             TextList.Add(new TextHelper(font, "Games Played:",
-                new Vector2(175.0f, 100.0f + hPad * 3), 1.0f, Color.White));
+                new Vector2(175.0f, 100.0f + rowSpacing * 3), 1.0f, Color.White));
 
             TextList.Add(new TextHelper(font, "Modifiers",
-                new Vector2(150.0f, 100.0f + hPad * 5), 1.0f, Color.White));
+                new Vector2(150.0f, 100.0f + rowSpacing * 5), 1.0f, Color.White));
             TextList.Add(new TextHelper(font, "Speed:",
-                new Vector2(175.0f, 100.0f + hPad * 6), 1.0f, Color.White));
+                new Vector2(175.0f, 100.0f + rowSpacing * 6), 1.0f, Color.White));
             TextList.Add(new TextHelper(font, "Rotation:",
-                new Vector2(175.0f, 100.0f + hPad * 7), 1.0f, Color.White));
+                new Vector2(175.0f, 100.0f + rowSpacing * 7), 1.0f, Color.White));
             TextList.Add(new TextHelper(font, "Flashlight:",
-                new Vector2(175.0f, 100.0f + hPad * 8), 1.0f, Color.White));
+                new Vector2(175.0f, 100.0f + rowSpacing * 8), 1.0f, Color.White));
 
             // The Gameplay column starts one row higher than General and shares a row with Highest
             // Score, because its list runs to row 9.
             TextList.Add(new TextHelper(font, "Gameplay",
-                new Vector2(650.0f, 100.0f + hPad), 1.0f, Color.White));
+                new Vector2(650.0f, 100.0f + rowSpacing), 1.0f, Color.White));
             TextList.Add(new TextHelper(font, "Conveyor:",
-                new Vector2(675.0f, 100.0f + hPad * 2), 1.0f, Color.White));
+                new Vector2(675.0f, 100.0f + rowSpacing * 2), 1.0f, Color.White));
             TextList.Add(new TextHelper(font, "Ping pong:",
-                new Vector2(675.0f, 100.0f + hPad * 3), 1.0f, Color.White));
+                new Vector2(675.0f, 100.0f + rowSpacing * 3), 1.0f, Color.White));
             TextList.Add(new TextHelper(font, "Stampede:",
-                new Vector2(675.0f, 100.0f + hPad * 4), 1.0f, Color.White));
+                new Vector2(675.0f, 100.0f + rowSpacing * 4), 1.0f, Color.White));
             TextList.Add(new TextHelper(font, "Jail lineup:",
-                new Vector2(675.0f, 100.0f + hPad * 5), 1.0f, Color.White));
+                new Vector2(675.0f, 100.0f + rowSpacing * 5), 1.0f, Color.White));
             TextList.Add(new TextHelper(font, "Spinner:",
-                new Vector2(675.0f, 100.0f + hPad * 6), 1.0f, Color.White));
+                new Vector2(675.0f, 100.0f + rowSpacing * 6), 1.0f, Color.White));
             TextList.Add(new TextHelper(font, "Sliders:",
-                new Vector2(675.0f, 100.0f + hPad * 7), 1.0f, Color.White));
+                new Vector2(675.0f, 100.0f + rowSpacing * 7), 1.0f, Color.White));
             TextList.Add(new TextHelper(font, "Circle:",
-                new Vector2(675.0f, 100.0f + hPad * 8), 1.0f, Color.White));
+                new Vector2(675.0f, 100.0f + rowSpacing * 8), 1.0f, Color.White));
             TextList.Add(new TextHelper(font, "DNA:",
-                new Vector2(675.0f, 100.0f + hPad * 9), 1.0f, Color.White));
+                new Vector2(675.0f, 100.0f + rowSpacing * 9), 1.0f, Color.White));
 
 
             TextList.Add(new TextHelper(font, highestScore.ToString(),
-                new Vector2(525.0f, 100.0f + hPad), 1.0f, Color.White));
+                new Vector2(525.0f, 100.0f + rowSpacing), 1.0f, Color.White));
             TextList.Add(new TextHelper(font, overallAccuracy.ToString()+"%",
-                new Vector2(525.0f, 100.0f + hPad * 2), 1.0f, FindColor(overallAccuracy)));
+                new Vector2(525.0f, 100.0f + rowSpacing * 2), 1.0f, FindColor(overallAccuracy)));
             TextList.Add(new TextHelper(font, gamesPlayed.ToString(),
-                new Vector2(525.0f, 100.0f + hPad * 3), 1.0f, Color.White));
+                new Vector2(525.0f, 100.0f + rowSpacing * 3), 1.0f, Color.White));
 
             // A total of 0 leaves the accuracy at 0, so an unplayed modifier shows as "0/0 - 0%"
             // in red.
@@ -182,11 +182,11 @@ namespace AvatarFind
                 flashlightAccuracy = (float)Math.Floor(((float)flashlightRight / (float)flashlightTotal) * 100.0f);
 
             TextList.Add(new TextHelper(font, speedRight.ToString()+"/"+speedTotal+" - "+speedAccuracy+"%",
-                new Vector2(400.0f, 100.0f + hPad * 6), 1.0f, FindColor(speedAccuracy)));
+                new Vector2(400.0f, 100.0f + rowSpacing * 6), 1.0f, FindColor(speedAccuracy)));
             TextList.Add(new TextHelper(font, rotationRight.ToString()+"/"+rotationTotal+" - "+rotationAccuracy+"%",
-                new Vector2(400.0f, 100.0f + hPad * 7), 1.0f, FindColor(rotationAccuracy)));
+                new Vector2(400.0f, 100.0f + rowSpacing * 7), 1.0f, FindColor(rotationAccuracy)));
             TextList.Add(new TextHelper(font, flashlightRight.ToString()+"/"+flashlightTotal+" - "+flashlightAccuracy+"%",
-                new Vector2(400.0f, 100.0f + hPad * 8), 1.0f, FindColor(flashlightAccuracy)));
+                new Vector2(400.0f, 100.0f + rowSpacing * 8), 1.0f, FindColor(flashlightAccuracy)));
 
             float rowsAccuracy = 0.0f, pongAccuracy = 0.0f, stampedeAccuracy = 0.0f,
                 jailAccuracy = 0.0f, spinnerAccuracy = 0.0f, slidersAccuracy = 0.0f,
@@ -209,21 +209,21 @@ namespace AvatarFind
                 dnaAccuracy = (float)Math.Floor(((float)dnaRight / (float)dnaTotal) * 100.0f);
 
             TextList.Add(new TextHelper(font, rowsRight.ToString()+"/"+rowsTotal+" - "+rowsAccuracy+"%",
-                new Vector2(900.0f, 100.0f + hPad * 2), 1.0f, FindColor(rowsAccuracy)));
+                new Vector2(900.0f, 100.0f + rowSpacing * 2), 1.0f, FindColor(rowsAccuracy)));
             TextList.Add(new TextHelper(font, pongRight.ToString()+"/"+pongTotal+" - "+pongAccuracy+"%",
-                new Vector2(900.0f, 100.0f + hPad * 3), 1.0f, FindColor(pongAccuracy)));
+                new Vector2(900.0f, 100.0f + rowSpacing * 3), 1.0f, FindColor(pongAccuracy)));
             TextList.Add(new TextHelper(font, stampedeRight.ToString()+"/"+stampedeTotal+" - "+stampedeAccuracy+"%",
-                new Vector2(900.0f, 100.0f + hPad * 4), 1.0f, FindColor(stampedeAccuracy)));
+                new Vector2(900.0f, 100.0f + rowSpacing * 4), 1.0f, FindColor(stampedeAccuracy)));
             TextList.Add(new TextHelper(font, jailRight.ToString()+"/"+jailTotal+" - "+jailAccuracy+"%",
-                new Vector2(900.0f, 100.0f + hPad * 5), 1.0f, FindColor(jailAccuracy)));
+                new Vector2(900.0f, 100.0f + rowSpacing * 5), 1.0f, FindColor(jailAccuracy)));
             TextList.Add(new TextHelper(font, spinnerRight.ToString()+"/"+spinnerTotal+" - "+spinnerAccuracy+"%",
-                new Vector2(900.0f, 100.0f + hPad * 6), 1.0f, FindColor(spinnerAccuracy)));
+                new Vector2(900.0f, 100.0f + rowSpacing * 6), 1.0f, FindColor(spinnerAccuracy)));
             TextList.Add(new TextHelper(font, slidersRight.ToString()+"/"+slidersTotal+" - "+slidersAccuracy+"%",
-                new Vector2(900.0f, 100.0f + hPad * 7), 1.0f, FindColor(slidersAccuracy)));
+                new Vector2(900.0f, 100.0f + rowSpacing * 7), 1.0f, FindColor(slidersAccuracy)));
             TextList.Add(new TextHelper(font, circleRight.ToString()+"/"+circleTotal+" - "+circleAccuracy+"%",
-                new Vector2(900.0f, 100.0f + hPad * 8), 1.0f, FindColor(circleAccuracy)));
+                new Vector2(900.0f, 100.0f + rowSpacing * 8), 1.0f, FindColor(circleAccuracy)));
             TextList.Add(new TextHelper(font, dnaRight.ToString()+"/"+dnaTotal+" - "+dnaAccuracy+"%",
-                new Vector2(900.0f, 100.0f + hPad * 9), 1.0f, FindColor(dnaAccuracy)));
+                new Vector2(900.0f, 100.0f + rowSpacing * 9), 1.0f, FindColor(dnaAccuracy)));
         }
         #endregion
 

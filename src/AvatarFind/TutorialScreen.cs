@@ -183,11 +183,11 @@ namespace AvatarFind
                                             (int)messageSize.X + 64,
                                             (int)messageSize.Y + 32);
 
-            Color blackOutAmount = new Color(255, 255, 255) * TransitionAlpha;
+            Color fadeColor = new Color(255, 255, 255) * TransitionAlpha;
 
             spriteBatch.Begin();
 
-            spriteBatch.Draw(gradientTexture, backgroundRect, blackOutAmount);
+            spriteBatch.Draw(gradientTexture, backgroundRect, fadeColor);
 
             spriteBatch.DrawString(font, message, messagePos, Color.Black * TransitionAlpha);
 

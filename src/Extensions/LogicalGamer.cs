@@ -30,7 +30,7 @@ namespace Extensions
         /// Returns whether a controller attached to the specified player index is currently
         /// being used to play the game.
         /// </summary>
-        public static bool GetActivatedControllers(LogicalGamerIndex index)
+        public static bool IsControllerActive(LogicalGamerIndex index)
         {
             // The array is indexed by physical controller, so the logical gamer is mapped to its
             // controller first.

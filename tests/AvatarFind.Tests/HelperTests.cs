@@ -32,7 +32,7 @@ namespace AvatarFind.Tests
             LogicalGamer.ActivateController(PlayerIndex.Two, true);
             try
             {
-                Assert.True(LogicalGamer.GetActivatedControllers(LogicalGamerIndex.One));
+                Assert.True(LogicalGamer.IsControllerActive(LogicalGamerIndex.One));
             }
             finally
             {

@@ -51,7 +51,7 @@ namespace AvatarFind.Tests
                 game.Press(Keys.Enter);
                 game.Step(15);
 
-                Avatar.index = PlayerIndex.Two;
+                Avatar.menuPlayerIndex = PlayerIndex.Two;
                 game.Press(Keys.X);
                 Assert.NotNull(Gamer.SignedInGamers[PlayerIndex.One]);
             });

@@ -83,7 +83,7 @@ namespace AvatarFind.Tests
             Engine.wantsToBuyGame = false;
             Avatar.isMenu = false;
             Avatar.isPremadeAvatar = false;
-            Avatar.index = null;
+            Avatar.menuPlayerIndex = null;
             LogicalGamer.SetPlayerIndex(LogicalGamerIndex.One, PlayerIndex.One);
             MainMenuScreen.hasShowedPriviledgesWarning = false;
             OptionsMenuScreen.sfxVolume = 1f;
