@@ -129,7 +129,7 @@ namespace AvatarFind
             {
                 // Runs on the asynchronous completion. An invalid description, for example a
                 // profile with no avatar, falls back to the default file.
-                Renderer = new AvatarRenderer(Description, isMenu ? true : false);
+                Renderer = new AvatarRenderer(Description, isMenu);
             }
             else
             {
@@ -190,8 +190,7 @@ namespace AvatarFind
                             case GameMode.DNA:
                                 World = Matrix.CreateRotationZ(rotation)
                                   * Matrix.CreateTranslation(World.Up)
-                                  * Matrix.CreateTranslation(position)
-                                  * Matrix.CreateTranslation(new Vector3(0,0,0));
+                                  * Matrix.CreateTranslation(position);
                                 break;
 
                             default:

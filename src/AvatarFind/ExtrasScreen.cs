@@ -141,7 +141,7 @@ namespace AvatarFind
 
                 }
             }
-            else if (input.CurrentGamePadStates[(int)LogicalGamer.GetPlayerIndex(LogicalGamerIndex.One)].ThumbSticks.Left.Y <= -0.5f
+            else if (input.CurrentGamePadStates[currentPlayer].ThumbSticks.Left.Y <= -0.5f
                     ||
                     input.CurrentGamePadStates[currentPlayer].IsButtonDown(Buttons.DPadDown))
             {
@@ -155,7 +155,7 @@ namespace AvatarFind
                 currentSelection = CurrentSelection.Back;
 
             }
-            else if (input.CurrentGamePadStates[(int)LogicalGamer.GetPlayerIndex(LogicalGamerIndex.One)].ThumbSticks.Left.X <= -0.5f
+            else if (input.CurrentGamePadStates[currentPlayer].ThumbSticks.Left.X <= -0.5f
                         ||
                         input.CurrentGamePadStates[currentPlayer].IsButtonDown(Buttons.DPadLeft))
             {
@@ -168,7 +168,7 @@ namespace AvatarFind
                 currentSelection = CurrentSelection.Credits;
 
             }
-            else if (input.CurrentGamePadStates[(int)LogicalGamer.GetPlayerIndex(LogicalGamerIndex.One)].ThumbSticks.Left.X >= 0.5f
+            else if (input.CurrentGamePadStates[currentPlayer].ThumbSticks.Left.X >= 0.5f
                         ||
                         input.CurrentGamePadStates[currentPlayer].IsButtonDown(Buttons.DPadRight))
             {

@@ -312,11 +312,7 @@ namespace AvatarFind
 
             gameFont = content.Load<SpriteFont>("gamefont");
 
-            titleSafeRect = new Rectangle(
-                ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.X,
-                ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Y,
-                ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Width,
-                ScreenManager.GraphicsDevice.Viewport.TitleSafeArea.Height); 
+            titleSafeRect = ScreenManager.GraphicsDevice.Viewport.TitleSafeArea;
             
             textGlyphSpeed.LoadContent(content, ScreenManager.Game.GraphicsDevice);
             textGlyphSpeed.Color = Color.White;
@@ -1457,7 +1453,7 @@ namespace AvatarFind
             }
 
             // Rounded so the exact comparisons below match values like 0.5, 1, 2 and 4.
-            speedText = (float)Math.Round((double)speedText, 1);
+            speedText = (float)Math.Round(speedText, 1);
 
             if (speedText == 0.5f)
                 textGlyphSpeed.Color = Color.Red;
@@ -1942,8 +1938,8 @@ namespace AvatarFind
                         for(int j = 0; j < 2; j++)
                         {
                             Vector3 pos = new Vector3(
-                                0 + 4.5f - (i),
-                                0 + 0.25f - (j*1.75f),
+                                4.5f - i,
+                                0.25f - (j*1.75f),
                                 0f);
                             avatars[index].position = pos;
                             avatars[index].World = Matrix.CreateRotationY(0) *
@@ -2144,10 +2140,10 @@ namespace AvatarFind
                 case GameMode.Rows:
                     if (mIsFlashlightMode)
                     {
-                        float? val = cursorRay.Intersects(avatars[winnerIndex].BoundingBox);
+                        float? distance = cursorRay.Intersects(avatars[winnerIndex].BoundingBox);
                         // A hit counts only when the ray meets the winner's box in front of the
                         // cursor, at a positive distance.
-                        if (val != null && (float)val > 0)
+                        if (distance != null && distance > 0)
                         {
                             avatars[winnerIndex].Animation = new AvatarAnimation(AvatarAnimationPreset.Celebrate);
                             avatars[winnerIndex].Velocity = Vector3.Zero;
@@ -2199,8 +2195,8 @@ namespace AvatarFind
                     break;
                 case GameMode.Pong:
                     {
-                        float? val = cursorRay.Intersects(avatars[winnerIndex].BoundingSphere);
-                        if (val != null && (float)val > 0)
+                        float? distance = cursorRay.Intersects(avatars[winnerIndex].BoundingSphere);
+                        if (distance != null && distance > 0)
                         {
                             avatars[winnerIndex].position = new Vector3(avatars[winnerIndex].position.X, avatars[winnerIndex].position.Y, -0.5f);
                             avatars[winnerIndex].Animation = new AvatarAnimation(AvatarAnimationPreset.Celebrate);
@@ -2227,8 +2223,8 @@ namespace AvatarFind
                 case GameMode.Stampede:
                     if (mIsFlashlightMode)
                     {
-                        float? val = cursorRay.Intersects(avatars[winnerIndex].BoundingBox);
-                        if (val != null && (float)val > 0)
+                        float? distance = cursorRay.Intersects(avatars[winnerIndex].BoundingBox);
+                        if (distance != null && distance > 0)
                         {
                             avatars[winnerIndex].Animation = new AvatarAnimation(AvatarAnimationPreset.Celebrate);
                             avatars[winnerIndex].Velocity = Vector3.Zero;
@@ -2280,8 +2276,8 @@ namespace AvatarFind
                 case GameMode.JailLineup:
                     if (mIsFlashlightMode)
                     {
-                        float? val = cursorRay.Intersects(avatars[winnerIndex].BoundingBox);
-                        if (val != null && (float)val > 0)
+                        float? distance = cursorRay.Intersects(avatars[winnerIndex].BoundingBox);
+                        if (distance != null && distance > 0)
 
                         {
                             avatars[winnerIndex].position = new Vector3(avatars[winnerIndex].position.X, avatars[winnerIndex].position.Y, -0.5f);
@@ -2352,8 +2348,8 @@ namespace AvatarFind
                     break;
                 case GameMode.Sliders:
                     {
-                        float? val = cursorRay.Intersects(avatars[winnerIndex].BoundingBox);
-                        if (val != null && (float)val > 0)
+                        float? distance = cursorRay.Intersects(avatars[winnerIndex].BoundingBox);
+                        if (distance != null && distance > 0)
                         {
                             avatars[winnerIndex].Animation = new AvatarAnimation(AvatarAnimationPreset.Celebrate);
                             avatars[winnerIndex].Velocity = Vector3.Zero;
@@ -2456,15 +2452,13 @@ namespace AvatarFind
 
         private void SaveStats()
         {
-            FileAction action = null;
-
             try
             {
                 if (Engine.SaveDevice != null && Engine.SaveDevice.IsReady)
                 {
                     // The field order here must match LoadStats line for line.
-                    Engine.SaveDevice.SaveAsync(Engine.containerName, Engine.storage_stats, action ??
-            (action = stream =>
+                    Engine.SaveDevice.SaveAsync(Engine.containerName, Engine.storage_stats,
+            stream =>
             {
                 using (StreamWriter writer = new StreamWriter(stream))
                 {
@@ -2493,7 +2487,7 @@ namespace AvatarFind
                     writer.WriteLine(dnaRight);
                     writer.WriteLine(dnaTotal);
                 }
-            }));
+            });
                 }
             }
             catch { }
@@ -2505,14 +2499,12 @@ namespace AvatarFind
         /// </summary>
         private void LoadStats()
         {
-            FileAction action = null;
-
             try
             {
                 if (Engine.SaveDevice != null && Engine.SaveDevice.IsReady)
                 {
-                    Engine.SaveDevice.LoadAsync(Engine.containerName, Engine.storage_stats, action ??
-                        (action = delegate(Stream stream)
+                    Engine.SaveDevice.LoadAsync(Engine.containerName, Engine.storage_stats,
+                        delegate(Stream stream)
                         {
                             using (StreamReader reader = new StreamReader(stream))
                             {
@@ -2541,7 +2533,7 @@ namespace AvatarFind
                                 dnaRight = Int32.Parse(reader.ReadLine());
                                 dnaTotal = Int32.Parse(reader.ReadLine());
                             }
-                        }));
+                        });
                 }
             }
             catch { }

@@ -110,8 +110,7 @@ namespace AvatarFind
             PlayerIndex playerIndex;
             PlayerIndex player1ID = LogicalGamer.GetPlayerIndex(LogicalGamerIndex.One);
                 // Only accept input from the player signed in as player one.
-                PlayerIndex? p= (PlayerIndex?)player1ID;
-                if (input.IsNewButtonPress(Buttons.B,p,out playerIndex))
+                if (input.IsNewButtonPress(Buttons.B, player1ID, out playerIndex))
                 {
                     // Exit the screen
                     ExitScreen();
@@ -119,7 +118,7 @@ namespace AvatarFind
                 }
                 // Clicking the right stick adds ten random entries to list 0 and then refills the
                 // current page so they show up at once.
-                if (input.IsNewButtonPress(Buttons.RightStick, p, out playerIndex))
+                if (input.IsNewButtonPress(Buttons.RightStick, player1ID, out playerIndex))
                 {
                     //Populate highscores with a page of dummy values for testing purposes
                     Random random = new Random();
@@ -131,7 +130,7 @@ namespace AvatarFind
                     Engine.mScores.fillPageFromFullList(0, pageIndex, page);
 
                 }
-                if (input.IsNewButtonPress(Buttons.X, p, out playerIndex))
+                if (input.IsNewButtonPress(Buttons.X, player1ID, out playerIndex))
                 {
                     // The jump only happens when list 0 holds an entry for player one's gamertag;
                     // otherwise pageIndex and the page are left unchanged.
@@ -148,7 +147,7 @@ namespace AvatarFind
                         }
                     }
                 }
-                if (input.IsNewButtonPress(Buttons.Y, p, out playerIndex))
+                if (input.IsNewButtonPress(Buttons.Y, player1ID, out playerIndex))
                 {
                     //Switch filter between Filter Values
                     filter++;
@@ -171,7 +170,7 @@ namespace AvatarFind
                         Engine.mScores.fillPageFromFullList(0, pageIndex, page);
                     }
                 }
-                if (input.IsNewButtonPress(Buttons.RightTrigger, p, out playerIndex) || input.IsNewButtonPress(Buttons.RightShoulder, p, out playerIndex))
+                if (input.IsNewButtonPress(Buttons.RightTrigger, player1ID, out playerIndex) || input.IsNewButtonPress(Buttons.RightShoulder, player1ID, out playerIndex))
                 {
                     if (filter == Filter.Friends)
                     {
@@ -193,7 +192,7 @@ namespace AvatarFind
                         }
                     }
                 }
-                else if (input.IsNewButtonPress(Buttons.LeftTrigger, p, out playerIndex) || input.IsNewButtonPress(Buttons.LeftShoulder, p, out playerIndex))
+                else if (input.IsNewButtonPress(Buttons.LeftTrigger, player1ID, out playerIndex) || input.IsNewButtonPress(Buttons.LeftShoulder, player1ID, out playerIndex))
                 {
                     if (pageIndex > 0)
                     {

@@ -225,7 +225,7 @@ namespace AvatarFind
 				menuMove.Play();
 			currentSelection = CurrentSelection.Play;
 		}
-		else if (input.CurrentGamePadStates[(int)LogicalGamer.GetPlayerIndex(LogicalGamerIndex.One)].ThumbSticks.Left.Y <= -0.5f 
+		else if (input.CurrentGamePadStates[playerNumber].ThumbSticks.Left.Y <= -0.5f 
 			|| input.CurrentGamePadStates[playerNumber].IsButtonDown(Buttons.DPadDown))
 		{
 			BackgroundScreen.avatar.loopAnimation = false;
@@ -235,7 +235,7 @@ namespace AvatarFind
 				menuMove.Play();
 			currentSelection = CurrentSelection.Exit;
 		}
-		else if (input.CurrentGamePadStates[(int)LogicalGamer.GetPlayerIndex(LogicalGamerIndex.One)].ThumbSticks.Left.X <= -0.5f
+		else if (input.CurrentGamePadStates[playerNumber].ThumbSticks.Left.X <= -0.5f
 			 || input.CurrentGamePadStates[playerNumber].IsButtonDown(Buttons.DPadLeft))
 		{
 			BackgroundScreen.avatar.loopAnimation = false;
@@ -245,7 +245,7 @@ namespace AvatarFind
 				menuMove.Play();
 			currentSelection = CurrentSelection.Extras;
 		}
-		else if (input.CurrentGamePadStates[(int)LogicalGamer.GetPlayerIndex(LogicalGamerIndex.One)].ThumbSticks.Left.X >= 0.5f
+		else if (input.CurrentGamePadStates[playerNumber].ThumbSticks.Left.X >= 0.5f
 			|| input.CurrentGamePadStates[playerNumber].IsButtonDown(Buttons.DPadRight))
 		{
 			// Right input is ignored in trial mode or with highscores disabled, so the selection
@@ -349,15 +349,15 @@ namespace AvatarFind
 
 		}
 
-		sb.DrawString(ScreenManager.Font, ("Play"), menuPositions[0], currentSelection == CurrentSelection.Play ? Color.Yellow : Color.White, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
+		sb.DrawString(ScreenManager.Font, "Play", menuPositions[0], currentSelection == CurrentSelection.Play ? Color.Yellow : Color.White, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
 
 		if (Engine.highscoresEnabled == false)
-			sb.DrawString(ScreenManager.Font, ("Highscores"), menuPositions[1], Color.Gray, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
+			sb.DrawString(ScreenManager.Font, "Highscores", menuPositions[1], Color.Gray, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
 		else
-			sb.DrawString(ScreenManager.Font, ("Highscores"), menuPositions[1], currentSelection == CurrentSelection.Highscores ? Color.Yellow : Color.White, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
+			sb.DrawString(ScreenManager.Font, "Highscores", menuPositions[1], currentSelection == CurrentSelection.Highscores ? Color.Yellow : Color.White, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
 
-		sb.DrawString(ScreenManager.Font, ("Exit"), menuPositions[2], currentSelection == CurrentSelection.Exit ? Color.Yellow : Color.White, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
-		sb.DrawString(ScreenManager.Font, ("Extras"), menuPositions[3], currentSelection == CurrentSelection.Extras ? Color.Yellow : Color.White, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
+		sb.DrawString(ScreenManager.Font, "Exit", menuPositions[2], currentSelection == CurrentSelection.Exit ? Color.Yellow : Color.White, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
+		sb.DrawString(ScreenManager.Font, "Extras", menuPositions[3], currentSelection == CurrentSelection.Extras ? Color.Yellow : Color.White, 0, Vector2.Zero, scale, SpriteEffects.None, 0);
 		sb.DrawString(ScreenManager.Font, "Current highscore", new Vector2(safeArea.X + 10, safeArea.Y + 10), Color.White);
 		sb.DrawString(ScreenManager.Font, "Target highscore", new Vector2(safeArea.Right - targetScoreSizeString.X - 10, safeArea.Y + 10), Color.White);
 		

@@ -231,7 +231,6 @@ namespace AvatarFind
                     else
                     {
                         Avatar.isMenu = true;
-                        BackgroundScreen.avatar = null;
                         BackgroundScreen.avatar = new Avatar(true, playerIndex);
                         BackgroundScreen.avatar.World = Matrix.Identity;
                         BackgroundScreen.avatar.Animation = BackgroundScreen.blendedAnimation;

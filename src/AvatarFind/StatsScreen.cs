@@ -112,7 +112,7 @@ namespace AvatarFind
             // With no recorded tasks the division is skipped and overallAccuracy stays 0, which
             // FindColor shows in red.
             if (totalTasks != 0)
-                overallAccuracy = (float)Math.Floor(((float)totalSuccess / (float)totalTasks) * 100.0f);
+                overallAccuracy = (float)Math.Floor(((float)totalSuccess / totalTasks) * 100.0f);
 
             // Rows sit at y = 100 + rowSpacing * n. For example, row 6 (Speed and Spinner) lands at
             // y = 400. Each value must use the same n as its label to line up with it.
@@ -175,11 +175,11 @@ namespace AvatarFind
             // in red.
             float speedAccuracy = 0.0f, rotationAccuracy = 0.0f, flashlightAccuracy = 0.0f;
             if (speedTotal > 0)
-                speedAccuracy = (float)Math.Floor(((float)speedRight / (float)speedTotal) * 100.0f);
+                speedAccuracy = (float)Math.Floor(((float)speedRight / speedTotal) * 100.0f);
             if (rotationTotal > 0)
-                rotationAccuracy = (float)Math.Floor(((float)rotationRight / (float)rotationTotal) * 100.0f);
+                rotationAccuracy = (float)Math.Floor(((float)rotationRight / rotationTotal) * 100.0f);
             if (flashlightTotal > 0)
-                flashlightAccuracy = (float)Math.Floor(((float)flashlightRight / (float)flashlightTotal) * 100.0f);
+                flashlightAccuracy = (float)Math.Floor(((float)flashlightRight / flashlightTotal) * 100.0f);
 
             TextList.Add(new TextHelper(font, speedRight.ToString()+"/"+speedTotal+" - "+speedAccuracy+"%",
                 new Vector2(400.0f, 100.0f + rowSpacing * 6), 1.0f, FindColor(speedAccuracy)));
@@ -192,21 +192,21 @@ namespace AvatarFind
                 jailAccuracy = 0.0f, spinnerAccuracy = 0.0f, slidersAccuracy = 0.0f,
                 circleAccuracy = 0.0f, dnaAccuracy = 0.0f;
             if (rowsTotal > 0)
-                rowsAccuracy = (float)Math.Floor(((float)rowsRight / (float)rowsTotal) * 100.0f);
+                rowsAccuracy = (float)Math.Floor(((float)rowsRight / rowsTotal) * 100.0f);
             if (pongTotal > 0)
-                pongAccuracy = (float)Math.Floor(((float)pongRight / (float)pongTotal) * 100.0f);
+                pongAccuracy = (float)Math.Floor(((float)pongRight / pongTotal) * 100.0f);
             if (stampedeTotal > 0)
-                stampedeAccuracy = (float)Math.Floor(((float)stampedeRight / (float)stampedeTotal) * 100.0f);
+                stampedeAccuracy = (float)Math.Floor(((float)stampedeRight / stampedeTotal) * 100.0f);
             if (jailTotal > 0)
-                jailAccuracy = (float)Math.Floor(((float)jailRight / (float)jailTotal) * 100.0f);
+                jailAccuracy = (float)Math.Floor(((float)jailRight / jailTotal) * 100.0f);
             if (spinnerTotal > 0)
-                spinnerAccuracy = (float)Math.Floor(((float)spinnerRight / (float)spinnerTotal) * 100.0f);
+                spinnerAccuracy = (float)Math.Floor(((float)spinnerRight / spinnerTotal) * 100.0f);
             if (slidersTotal > 0)
-                slidersAccuracy = (float)Math.Floor(((float)slidersRight / (float)slidersTotal) * 100.0f);
+                slidersAccuracy = (float)Math.Floor(((float)slidersRight / slidersTotal) * 100.0f);
             if (circleTotal > 0)
-                circleAccuracy = (float)Math.Floor(((float)circleRight / (float)circleTotal) * 100.0f);
+                circleAccuracy = (float)Math.Floor(((float)circleRight / circleTotal) * 100.0f);
             if (dnaTotal > 0)
-                dnaAccuracy = (float)Math.Floor(((float)dnaRight / (float)dnaTotal) * 100.0f);
+                dnaAccuracy = (float)Math.Floor(((float)dnaRight / dnaTotal) * 100.0f);
 
             TextList.Add(new TextHelper(font, rowsRight.ToString()+"/"+rowsTotal+" - "+rowsAccuracy+"%",
                 new Vector2(900.0f, 100.0f + rowSpacing * 2), 1.0f, FindColor(rowsAccuracy)));
@@ -275,12 +275,11 @@ namespace AvatarFind
             try
             {
                 //Read from the storage device to access the stat file
-                FileAction action = null;
                 if (Engine.SaveDevice != null
                 && Engine.SaveDevice.FileExists(Engine.containerName, Engine.storage_stats))
                 {
                     Engine.SaveDevice.Load(Engine.containerName, Engine.storage_stats,
-                            action ?? (action = (stream) =>
+                            stream =>
                     {
                         using (StreamReader reader = new StreamReader(stream))
                         {
@@ -314,7 +313,7 @@ namespace AvatarFind
                             dnaRight = int.Parse(reader.ReadLine());
                             dnaTotal = int.Parse(reader.ReadLine());
                         }
-                    }));
+                    });
                 }
             }
             catch

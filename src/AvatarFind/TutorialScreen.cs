@@ -92,7 +92,7 @@ namespace AvatarFind
                      {
                          // With no device ready the save is skipped, so the tutorial shows again
                          // next session.
-                         if (Extensions.Engine.SaveDevice != null && Engine.SaveDevice.IsReady)
+                         if (Engine.SaveDevice != null && Engine.SaveDevice.IsReady)
                          {
                              // Line order is sfx volume, music volume, tutorial flag, and whatever
                              // reads the container must use the same order.
@@ -137,7 +137,7 @@ namespace AvatarFind
 
                      try
                      {
-                         if (Extensions.Engine.SaveDevice != null && Engine.SaveDevice.IsReady)
+                         if (Engine.SaveDevice != null && Engine.SaveDevice.IsReady)
                          {
                              Engine.SaveDevice.SaveAsync(Engine.containerName, Engine.storage_options, stream =>
                              {
