@@ -193,7 +193,7 @@ namespace AvatarFind
         public override void Draw(GameTime gameTime)
         {
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
-            Color color = new Color(255, 255, 255) * TransitionAlpha;
+            Color color = Color.White * TransitionAlpha;
 
             spriteBatch.Begin();
 

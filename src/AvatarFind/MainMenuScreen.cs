@@ -304,7 +304,7 @@ namespace AvatarFind
         {
 		SpriteBatch sb = ScreenManager.SpriteBatch;
 
-		Color color = new Color(255, 255, 255) * TransitionAlpha;
+		Color color = Color.White * TransitionAlpha;
 
 		sb.Begin();
 

@@ -238,7 +238,7 @@ namespace AvatarFind
             // With the origin at half the text size, the title is centred on titlePosition.
             Vector2 titleOrigin = font.MeasureString(menuTitle) / 2;
             // Multiplying by TransitionAlpha fades the title with the screen.
-            Color titleColor = new Color(192, 192, 192) * TransitionAlpha;
+            Color titleColor = Color.Silver * TransitionAlpha;
             float titleScale = 1.25f;
 
             // The title rises by up to 100 px. An offset of 0.25 lifts it 25 px.

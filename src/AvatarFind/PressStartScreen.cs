@@ -350,7 +350,7 @@ namespace AvatarFind
         {
             if (IsActive)
             {
-                Color color = new Color(255, 165, 0) * TransitionAlpha;
+                Color color = Color.Orange * TransitionAlpha;
 
                 double time = gameTime.TotalGameTime.TotalSeconds;
 

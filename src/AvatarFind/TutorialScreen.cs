@@ -183,7 +183,7 @@ namespace AvatarFind
                                             (int)messageSize.X + 64,
                                             (int)messageSize.Y + 32);
 
-            Color fadeColor = new Color(255, 255, 255) * TransitionAlpha;
+            Color fadeColor = Color.White * TransitionAlpha;
 
             spriteBatch.Begin();
 
