@@ -1813,9 +1813,9 @@ namespace AvatarFind
                         {
                             // Each Stampede avatar gets a random Z offset of ±0.5 or ±0.75, so a
                             // row does not arrive in a straight line.
-                            int maxOffset = random.Next(4);
+                            int offsetIndex = random.Next(4);
                             float offset = 0f;
-                            switch (maxOffset)
+                            switch (offsetIndex)
                             {
                                 case 0: offset = -.75f; break;
                                 case 1: offset = -0.5f; break;
