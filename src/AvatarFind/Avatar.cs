@@ -70,7 +70,8 @@ namespace AvatarFind
         {
             IsUser = isUser;
 
-            // The static menuPlayerIndex is recorded only for a user avatar created while the menu is shown.
+            // The static menuPlayerIndex is recorded only for a user avatar created while the menu is
+            // shown.
             if(isUser && isMenu)
                 menuPlayerIndex = playerIndex;
 
